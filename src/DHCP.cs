@@ -215,7 +215,10 @@ namespace VLANClient
 
         public static string GetIPFormBytes(byte[] buf)
         {
-            System.Net.IPAddress ip = new System.Net.IPAddress(buf);
+            //选项中可能有多个地址（如两个DNS），取第一个
+            byte[] first = new byte[4];
+            Array.Copy(buf, first, 4);
+            System.Net.IPAddress ip = new System.Net.IPAddress(first);
             return ip.ToString();
         }
         #endregion

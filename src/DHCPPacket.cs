@@ -234,7 +234,7 @@ namespace VLANClient
             get { return new IPAddress(D_yiaddr).ToString(); }
             set
             {
-                D_yiaddr = BitConverter.GetBytes(IPAddress.Parse(value).Address); ;
+                D_yiaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
             }
         }
         /// <summary>
@@ -245,7 +245,7 @@ namespace VLANClient
             get { return new IPAddress(D_siaddr).ToString(); }
             set
             {
-                D_siaddr = BitConverter.GetBytes(IPAddress.Parse(value).Address); ;
+                D_siaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
             }
         }
 
@@ -257,7 +257,7 @@ namespace VLANClient
             get { return new IPAddress(D_giaddr).ToString(); }
             set
             {
-                D_giaddr = BitConverter.GetBytes(IPAddress.Parse(value).Address); ;
+                D_giaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
             }
         }
 
@@ -383,10 +383,8 @@ namespace VLANClient
                 Array.Copy(section, i + 2, dta, 0, len);
                 p.D_Options[(DHCPOptions)o] = dta;
 
-                //current option flag and length.
+                //current option flag and length; the loop moves on to the next option.
                 i += 1 + len;
-                //next option
-                i++;
             }
             br.Close();
             ms.Dispose();
