@@ -161,8 +161,8 @@ namespace Tamir.IPLib.Packets
             get
             {
                 var ip = IP;
-                int offset = lLen + IPHeaderLength;
-                return new UdpPacket(new ByteArraySegment(Bytes, offset, ip.TotalLength - IPHeaderLength), ip);
+                int headerLength = ip.HeaderLength * 4;
+                return new UdpPacket(new ByteArraySegment(Bytes, lLen + headerLength, ip.TotalLength - headerLength), ip);
             }
         }
 
