@@ -64,11 +64,10 @@ namespace Tamir.IPLib
                 return;
             byte[] data = e.GetPacket().Data;
             var eth = new PacketDotNet.EthernetPacket(new ByteArraySegment(data));
-            var ip = eth.PayloadPacket as PacketDotNet.IPv4Packet;
             Packet packet;
             if (eth.Type == PacketDotNet.EthernetType.Arp)
                 packet = new ARPPacket(EthernetPacket.HeaderLength, data);
-            else if (ip != null && ip.Protocol == PacketDotNet.ProtocolType.Udp)
+            else if (eth.PayloadPacket is PacketDotNet.IPv4Packet ip && ip.Protocol == PacketDotNet.ProtocolType.Udp)
                 packet = new UDPPacket(EthernetPacket.HeaderLength, data);
             else
                 packet = new Packet(data);
