@@ -36,6 +36,7 @@ namespace VLANClient
             {
                 if (arp.ARPOperation == ARPFields_Fields.ARP_OP_REQ_CODE)//请求
                 {
+                    lock (IPMACS)
                     if (IPMACS.ContainsKey(arp.ARPTargetProtoAddress))//记录中有这个IP的MAC
                     {
                         string ip = arp.ARPTargetProtoAddress;
@@ -67,12 +68,17 @@ namespace VLANClient
             {
                 for (int i = 0; i < 5; ++i)
                 {
+                    lock (IPMACS)
                     if (IPMACS.ContainsKey(destIP))
                         return IPMACS[destIP];
                     var request = BuildRequest(localIP, localMAC, destIP, "FF-FF-FF-FF-FF-FF");
                     Ethernet.Instance.Send(request);
                     Thread.Sleep(200);
                 }
+                //最后一个请求的应答在等待期间才到
+                lock (IPMACS)
+                if (IPMACS.ContainsKey(destIP))
+                    return IPMACS[destIP];
             }
             catch
             {

@@ -127,6 +127,7 @@ namespace VLANClient
             //发送数据报
             for (int i = 0; i < 5; i++)
             {
+                xid = requestIP.XID;//ContinueUse换了事务ID，重发DHCPDISCOVER时换回来
                 Ethernet.Instance.Send(udpripPacket);
 
                 if (offerWaiter.WaitOne(1000, false))

@@ -377,6 +377,8 @@ namespace VLANClient
                 byte o = section[i];
                 if (o == 0xff)
                     break; //end of option
+                if (o == 0)
+                    continue; //pad option, no length byte
 
                 byte len = section[i + 1];
                 byte[] dta = new byte[len];

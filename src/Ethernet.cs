@@ -65,6 +65,7 @@ namespace VLANClient
                     {
                         //DHCP包
                         var dhcp = DHCPPacket.Parse(udp.UDPData);
+                        lock (callbacks)
                         if (callbacks.ContainsKey(dhcp.GetType()))
                         {
                             var @delegate = callbacks[dhcp.GetType()];
@@ -74,6 +75,7 @@ namespace VLANClient
                         return;
                     }
                 }
+                lock (callbacks)
                 if (callbacks.ContainsKey(packet.GetType()))
                 {
                     var @delegate = callbacks[packet.GetType()];

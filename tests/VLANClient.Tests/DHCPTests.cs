@@ -21,6 +21,20 @@ namespace VLANClient.Tests
             Assert.Equal("10.77.0.1", config.DNS);
             Assert.Equal("10.77.0.1", config.DHCPServer);
             Assert.InRange((config.EndTime - config.StartTime).TotalSeconds, 43200 - 1, 43200 + 1);
+
+            //服务器收不到第一轮的5个DHCPREQUEST（每个318字节），重发DHCPDISCOVER后仍能得到配置
+            int exitCode;
+            TestNetwork.Run("nft \"add table ip lost; add chain ip lost in { type filter hook input priority 0; };" +
+                " add rule ip lost in udp dport 67 @th,2000,8 3 quota until 1700 bytes drop\"", out exitCode);
+            Assert.Equal(0, exitCode);
+            try
+            {
+                Assert.Equal(config.IP, DHCP.Instance.AutoGetIPConfig("0.0.0.0", MAC).IP);
+            }
+            finally
+            {
+                TestNetwork.Run("nft delete table ip lost", out exitCode);
+            }
         }
 
         [Fact]
