@@ -223,7 +223,7 @@ namespace VLANClient
             get { return new IPAddress(D_ciaddr).ToString(); }
             set
             {
-                D_ciaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
+                D_ciaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address);
             }
         }
         /// <summary>
@@ -234,7 +234,7 @@ namespace VLANClient
             get { return new IPAddress(D_yiaddr).ToString(); }
             set
             {
-                D_yiaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
+                D_yiaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address);
             }
         }
         /// <summary>
@@ -245,7 +245,7 @@ namespace VLANClient
             get { return new IPAddress(D_siaddr).ToString(); }
             set
             {
-                D_siaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
+                D_siaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address);
             }
         }
 
@@ -257,7 +257,7 @@ namespace VLANClient
             get { return new IPAddress(D_giaddr).ToString(); }
             set
             {
-                D_giaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address); ;
+                D_giaddr = BitConverter.GetBytes((uint)IPAddress.Parse(value).Address);
             }
         }
 
