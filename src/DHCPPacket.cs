@@ -287,8 +287,7 @@ namespace VLANClient
         {
             get
             {
-                string k = Encoding.Default.GetString(D_sname);
-                return k;
+                return Encoding.Default.GetString(D_sname);
             }
             set
             {
@@ -304,8 +303,7 @@ namespace VLANClient
         {
             get
             {
-                string k = Encoding.Default.GetString(D_file);
-                return k;
+                return Encoding.Default.GetString(D_file);
             }
             set
             {
