@@ -138,7 +138,7 @@ namespace VLANClient
                     }
                 }
             }
-            throw new Exception(string.Format("自动获取IP失败。"));
+            throw new Exception("自动获取IP失败。");
         }
 
         /// <summary>
